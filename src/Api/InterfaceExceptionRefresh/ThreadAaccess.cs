@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+
+namespace SolneRo.Api.InterfaceExceptionRefresh
+{
+	/// <summary>
+	/// 获取数据的线程
+	/// </summary>
+	internal class ThreadAaccess
+	{
+		public ThreadAaccess (IDataUnupdatedExceptionHandling exHandling,int threadCount,int waitiingTime)
+		{
+			this.exHandling = exHandling;
+			this.threadCount = threadCount;
+			this.waitiingTime = waitiingTime;
+		}
+
+		public void Star ()
+		{
+			StarThread (exHandling,threadCount,waitiingTime);
+		}
+
+		private event Action<String> EventDataReturn;
+
+		IDataUnupdatedExceptionHandling exHandling;
+		int  threadCount;
+		int waitiingTime;
+		bool UpdataSuccess = false;
+
+		private void StarThread (IDataUnupdatedExceptionHandling exHandling,int threadCount,int waitiingTime)
+		{
+			System.Threading.Thread t = new System.Threading.Thread ((() => {
+				List<System.Threading.Thread> ths = new List<System.Threading.Thread> ();
+				for (int i = 0; i < threadCount; i++) {
+					if (UpdataSuccess) {
+						return;
+					}
+					ths.Add (NewThread (exHandling));
+					System.Diagnostics.Debug.WriteLine("数据更新异常保护线程启动 -" + i + "- 更新成功？："+ UpdataSuccess + "！！！");
+					System.Threading.Thread.Sleep (waitiingTime);
+				}
+				System.Threading.Thread.Sleep (20000);
+				FollowUpCommand (ths);
+			}));
+			t.IsBackground = true;
+			t.Start ();
+		}
+
+		private void FollowUpCommand (List<System.Threading.Thread> threads)
+		{
+			if (threads.Find (i => i.ThreadState == System.Threading.ThreadState.Running) != default(System.Threading.Thread)) {
+				//抛出错误，数据访问超时
+				throw new UpdateException();
+			}
+		}
+
+		private System.Threading.Thread  NewThread (IDataUnupdatedExceptionHandling exHandling)
+		{
+			System.Threading.Thread t = new System.Threading.Thread ((() => {
+				object returnData="";
+				try {
+					returnData = exHandling.GetData ();
+				} catch (Exception e) {
+					Log.writer (e, "5");
+				}
+				UpdataSuccessProcessing (exHandling ,returnData);
+			}));
+			t.IsBackground = true;
+			t.Start ();
+			return t;
+		}
+
+		private void UpdataSuccessProcessing (IDataUnupdatedExceptionHandling exHandling,Object data)
+		{
+			lock (this) {
+				if (UpdataSuccess) {
+					return;
+				}
+			}
+
+			bool success = exHandling.UpdateJudgment(data);
+			lock (this) {
+				if (success) this.UpdataSuccess = true;
+			}
+			if (success) {
+				exHandling.UpdateSuccess ();//更新成功
+
+				System.Diagnostics.Debug.WriteLine ("数据更新成功！！！");
+			}
+
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace SolneRo
+{
+	public static class LibTest
+	{
+		public static void Test()
+		{
+		}
+
+	}
+}
