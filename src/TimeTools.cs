@@ -1,6 +1,6 @@
 using System;
 
-namespace SolneRo
+namespace SolneRo.Tools
 {
     class TimeTools
     {
