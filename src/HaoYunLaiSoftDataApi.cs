@@ -132,6 +132,15 @@ namespace SolneRo
         {
             this.msgBox = msgBox;
             lotteryPlay = new LotteryPlay();
+            lotteryPlay.EventNewLotteryLoadComPletion += data =>
+            {
+                _newPlay = data;
+                _nextPlan = data.data.next_time;
+                EventNewLotteryLoadComPletion?.Invoke(data);
+            };
+            lotteryPlay.EventPlanResultLoadComPletion += (result, planname) => EventPlanResultLoadComPletion?.Invoke(result, planname);
+            lotteryPlay.EventAllPlanResultLoadComPletion += result => EventAllPlanResultLoadComPletion?.Invoke(result);
+            lotteryPlay.EventPlanResultUserExpired += (planname, msg, isAll) => EventPlanResultUserExpired?.Invoke(planname, msg, isAll);
             this.Soft_id = soft_id;
         }
         /// <summary>

@@ -59,6 +59,7 @@ namespace SolneRo.Api.HaoYunLai
         public void LotteryPlayStart(HaoYunLaiSoftDataApi haoYunLai, string phasecount, string planer, List<String> planname, string lotteryId)
         {
             HaoYunLai = haoYunLai;
+            ThreadEnd = false;
             Phasecount = phasecount;
             Planner = planer;
             PlanName = planname;
@@ -322,8 +323,8 @@ namespace SolneRo.Api.HaoYunLai
         public void Dispose()
         {
             ThreadEnd = true;
-            timer.Stop();
-            timer.Dispose();
+            timer?.Stop();
+            timer?.Dispose();
         }
     }
 
