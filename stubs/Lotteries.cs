@@ -106,7 +106,7 @@ namespace SolneRo.StandIn
         {
             long index = (long)((time - time.Date).TotalSeconds / DrawSeconds);
             DateTime drawTime = time.Date.AddSeconds(index * DrawSeconds);
-            string num = drawTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + (index + 1).ToString("D4");
+            string num = drawTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + (index + 1).ToString("D5");
             var random = new Random(Seed(lotteryId, num));
             return new Draw { Num = num, Time = drawTime, Number = string.Join(",", Enumerable.Range(0, 5).Select(i => random.Next(10))) };
         }
@@ -132,7 +132,7 @@ namespace SolneRo.StandIn
             Draw ready = ReadyDraw(lotteryId);
             Draw first = NextDraw(lotteryId, ready);
             Draw last = DrawAt(lotteryId, ready.Time.AddSeconds((double)phasecount * DrawSeconds));
-            var random = new Random(Seed(planner, title, phasecount.ToString(), first.Num, last.Num));
+            var random = new Random(Seed(lotteryId, planner, title, phasecount.ToString(), first.Num, last.Num));
             string digits = string.Concat(Enumerable.Range(0, 5).Select(i => random.Next(10)));
             DateTime made = ready.Time.AddSeconds(PlansReadySeconds);
             return first.Num + "-" + last.Num + "期 " + digits + " " + made.ToString("yyyy/M/d H:mm:ss", CultureInfo.InvariantCulture);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -50,6 +51,12 @@ namespace SolneRo.Tests
             Assert.True(api.Login(name, "secret1"));
             if (days > 0) Assert.True(api.rechargeCode(server.AddRechargeCode(days)));
             return api;
+        }
+
+        public static T Take<T>(BlockingCollection<T> raised, int seconds = 20)
+        {
+            Assert.True(raised.TryTake(out T item, seconds * 1000), "等待事件超时");
+            return item;
         }
 
         public static void WaitUntil(Func<bool> condition, int seconds = 20)
