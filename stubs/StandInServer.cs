@@ -200,6 +200,8 @@ namespace SolneRo.StandIn
                     string text;
                     lock (state) text = Answer(route, request);
                     byte[] body = Encoding.UTF8.GetBytes(text);
+                    // 每个请求一个连接：客户端不会再用一个服务器已关闭的空闲连接
+                    response.KeepAlive = false;
                     response.ContentType = "application/json; charset=utf-8";
                     response.ContentLength64 = body.Length;
                     response.OutputStream.Write(body, 0, body.Length);
