@@ -157,6 +157,9 @@ namespace SolneRo.Tests
         public void LoggingOutEndsTheTokenAndThreadsAndANewLoginFollowsDrawsAgain()
         {
             var api = Follower(Shared, 1);
+            // 没有跟随开奖时也能退出
+            api.ExitLogin();
+            Assert.True(api.Login(api.UserName, "secret1"));
             var draws = new BlockingCollection<nextPlan>();
             api.EventNewLotteryLoadComPletion += data => draws.Add(data.data);
             api.GetHisToryPlanAndNewPlan("3", "张老师", BothPlans);
