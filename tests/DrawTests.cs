@@ -29,9 +29,9 @@ namespace SolneRo.Tests
         /// <summary>
         /// 计划内容末尾的生成时间
         /// </summary>
-        static DateTime MadeAt(PlanResult result)
+        static DateTime MadeAt(string plan)
         {
-            return DateTime.Parse(Regex.Match(result.plan, @"\d{4}/\d{1,2}/\d{1,2} \d{1,2}:\d{2}:\d{2}$").Value, System.Globalization.CultureInfo.InvariantCulture);
+            return DateTime.Parse(Regex.Match(plan, @"\d{4}/\d{1,2}/\d{1,2} \d{1,2}:\d{2}:\d{2}$").Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Fact]
@@ -68,7 +68,7 @@ namespace SolneRo.Tests
             Assert.NotNull(api.NewPlay);
             Assert.Matches(@"^(\d\d:\d\d|获取中……)$", api.NextPlanLeftTime);
             PlanResult[] forSecond = Take(results);
-            Assert.All(forSecond, r => Assert.True(MadeAt(r) >= second.date_time));
+            Assert.All(forSecond, r => Assert.True(MadeAt(r.plan) >= second.date_time));
             api.ExitLogin();
         }
 
@@ -104,7 +104,7 @@ namespace SolneRo.Tests
             Take(results);
             nextPlan second = Take(draws);
             PlanResult[] forSecond = Take(results, 30);
-            Assert.All(forSecond, r => Assert.True(MadeAt(r) >= second.date_time));
+            Assert.All(forSecond, r => Assert.True(MadeAt(r.plan) >= second.date_time));
             api.ExitLogin();
         }
 
@@ -190,7 +190,7 @@ namespace SolneRo.Tests
             Assert.Equal(BothPlans, shared.Select(r => r.planname));
             Assert.All(shared, r => Assert.Equal("王老师", r.planer));
             Assert.Equal("301", shared[0].soft_id);
-            Assert.True(MadeAt(new PlanResult { plan = shared[0].plan }) > DateTime.Now.AddSeconds(-Shared.DrawSeconds - 1));
+            Assert.True(MadeAt(shared[0].plan) > DateTime.Now.AddSeconds(-Shared.DrawSeconds - 1));
         }
     }
 }
