@@ -33,7 +33,7 @@ namespace SolneRo
 		public ApiCall (string serverUrl,IMsgBox msgBox)
 		{
 			_msgBox = msgBox;
-			if (serverUrl.Remove (7) != "http://" && serverUrl.Remove (8) != "https://")
+			if (!serverUrl.StartsWith ("http://") && !serverUrl.StartsWith ("https://"))
 				ServerUrl = "http://" + serverUrl;
 			else
 				ServerUrl = serverUrl;
@@ -62,9 +62,9 @@ namespace SolneRo
 		}
 
 		/// <summary>
-		/// 执行post方法，并处理
+		/// 执行post方法，并处理；token刷新后再次过期（tokenRefreshed）时不再刷新，按错误抛出
 		/// </summary>
-		private T post<T> (String path, ApiParam postData, bool doubleTokenPost=false)
+		private T post<T> (String path, ApiParam postData, bool doubleTokenPost=false, bool tokenRefreshed=false)
 		{
 			String jsonText = Post (path, postData.PostString ());
 			JObject json;
@@ -81,7 +81,7 @@ namespace SolneRo
 				} catch (Exception) {
 					throw new Exception ("服务器返回数据格式错误！-2" + jsonText);
 				}
-			} else if (json["code"].ToString() == "2003") {
+			} else if (json["code"].ToString() == "2003" && !tokenRefreshed) {
 				string newToken = "";
 				try {
 					newToken=TokenErrHandle?.Invoke ();
@@ -90,7 +90,7 @@ namespace SolneRo
 				}
 				postData.RemoveParse ("token");
 				postData.AddParse ("token", newToken);
-				return Post<T> (path, postData);
+				return post<T> (path, postData, doubleTokenPost, true);
 			} else if (json["code"].ToString() == "2005") {
 				if (doubleTokenPost) 
 					throw new ApiException ( Convert.ToInt32(json["code"].ToString()),json["msg"].ToString(),json["data"].ToString());

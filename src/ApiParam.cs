@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 
 namespace SolneRo
 {
@@ -23,7 +24,7 @@ namespace SolneRo
 			string str = "";
 			foreach (var item in store)
 			{
-				str = str + item.Key + "=" + item.Value + "&";
+				str = str + WebUtility.UrlEncode(item.Key) + "=" + WebUtility.UrlEncode(item.Value) + "&";
 			}
 			str = str.Remove(str.Length - 1);
 			return str;
@@ -34,7 +35,7 @@ namespace SolneRo
 			string str = "?";
 			foreach (var item in store)
 			{
-				str = str + item.Key + "=" + item.Value + "&";
+				str = str + WebUtility.UrlEncode(item.Key) + "=" + WebUtility.UrlEncode(item.Value) + "&";
 			}
 			str = str.Remove(str.Length - 1);
 			return str;

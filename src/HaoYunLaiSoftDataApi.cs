@@ -250,7 +250,7 @@ namespace SolneRo
                     DataClass<VersionNew> data = _ServerApi.version();
                     // With a null payload this throws and goes to the message box, unlike the
                     // null-safe check in SoftDataApi.
-                    if (data.data.ver > double.Parse(_version))
+                    if (data.data.ver > double.Parse(_version, System.Globalization.CultureInfo.InvariantCulture))
                     {
                         EventVersionUpdata?.Invoke(data);
                     }

@@ -33,7 +33,7 @@ namespace SolneRo
         /// <param name="str"></param>
         public static void writer(Exception ex,string str)
         {
-            File.AppendAllText(path, DateTime.Now + " code 1\r\n" + ex.Message + "\r\n" + ex.ToString() + "\r\n");
+            File.AppendAllText(path, DateTime.Now + " code " + str + "\r\n" + ex.Message + "\r\n" + ex.ToString() + "\r\n");
         }
         /// <summary>
         /// 报错日志

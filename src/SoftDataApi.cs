@@ -77,9 +77,8 @@ namespace SolneRo
                 {
                     DataClass<VersionNew> data = _ServerApi.version();
                     // With a null data payload the lifted comparison is false, so no update is
-                    // raised. double.Parse uses the current culture, so a locale whose decimal
-                    // separator is a comma would misread "1.3".
-                    if (data.data?.ver > double.Parse(_Version))
+                    // raised. The local version is read in the invariant culture, whatever the locale.
+                    if (data.data?.ver > double.Parse(_Version, System.Globalization.CultureInfo.InvariantCulture))
                         versionUpdata?.Invoke(data);
                 }
                 catch (Exception ex)

@@ -63,6 +63,7 @@ namespace SolneRo
         /// </summary>
         private object obj = new object();
         private bool threadExit = false;
+        private bool serverCallbacksAdded = false;
         /// <summary>
         /// The refresh period is 10 minutes after a success and drops to 1 minute after a failure.
         /// </summary>
@@ -164,28 +165,33 @@ namespace SolneRo
                 _token = loginData.token;
                 _oldToken = loginData.token;
 
-                // 添加server回调
-                _ServerApi.TokenErrHandle += () =>
+                // 回调只添加一次，重复登录不会叠加刷新
+                if (!serverCallbacksAdded)
                 {
-                    // The server calls this on a token error. It refreshes with the current token
-                    // and hands back whatever token is held afterwards, changed or not.
-                    ChangeToken(Token);
-                    return _token;
-                };
-                _ServerApi.CheckTokenForOldToken += () =>
-                {
-                    // As a fallback the previous token is sent with doubleTokenPost. Any exception
-                    // becomes false.
-                    try
+                    serverCallbacksAdded = true;
+                    // 添加server回调
+                    _ServerApi.TokenErrHandle += () =>
                     {
-                        return ChangeToken(_oldToken, true);
-                    }
-                    catch (Exception)
+                        // The server calls this on a token error. It refreshes with the current token
+                        // and hands back whatever token is held afterwards, changed or not.
+                        ChangeToken(Token);
+                        return _token;
+                    };
+                    _ServerApi.CheckTokenForOldToken += () =>
                     {
-                        return false;
-                    }
-                };
-                // 添加server回调 ---End
+                        // As a fallback the previous token is sent with doubleTokenPost. Any exception
+                        // becomes false.
+                        try
+                        {
+                            return ChangeToken(_oldToken, true);
+                        }
+                        catch (Exception)
+                        {
+                            return false;
+                        }
+                    };
+                    // 添加server回调 ---End
+                }
 
                 if (threadRefToken == null || !threadRefToken.IsAlive)
                 {
@@ -362,7 +368,7 @@ namespace SolneRo
                     DataClass<string> data = _ServerApi.checktokens(token, _UserName, doubleTokenPost);
                     if (data.code == "200")
                     {
-                        Log.writer(DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss")+"本地token已更新");
+                        Log.writer(DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")+"本地token已更新");
                         _oldToken = _token;
                         _token = data.data;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using SolneRo.Api;
 using Xunit;
 using static SolneRo.Tests.StandIns;
@@ -80,6 +81,21 @@ namespace SolneRo.Tests
             Assert.True(new UserApi(server.BaseUrl, "101", new MsgBox()).Login(name, "secret1"));
             Assert.False(api.returnIntegral(out result));
             Assert.True(due);
+        }
+
+        [Fact]
+        public void ATokenStillOutOfDateAfterItsRefreshFailsWithTheServersMessage()
+        {
+            // 有效期短于库持有新 token 的 1.5 秒：刷新得到的 token 用时已过期，不再无休止地刷新
+            var server = Start(s => s.TokenLifetimeSeconds = 1);
+            var box = new MsgBox();
+            var api = LoggedIn(server, NewUserApi, box);
+            // 等计时线程对已到期用户的那次查询结束
+            Thread.Sleep(4000);
+            var call = Task.Run(() => api.returnIntegral(out _));
+            Assert.True(call.Wait(15000));
+            Assert.False(call.Result);
+            Assert.Equal("token已过期！", box.Last);
         }
 
         [Fact]

@@ -131,6 +131,9 @@ namespace SolneRo.Tests
             Assert.Equal("公告修改成功！", box.Last);
             Assert.Equal("今晚八点更新计划", admin.GetAdminQun.statistics.qun_notice);
             Shown(admin, q => q.statistics.qun_notice == "今晚八点更新计划");
+            // 表单值按 URL 编码发送，& 与 + 原样到达
+            Assert.True(admin.updateProclamation("前三&后三 1+1"));
+            Shown(admin, q => q.statistics.qun_notice == "前三&后三 1+1");
         }
     }
 }

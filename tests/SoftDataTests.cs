@@ -1,11 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 using static SolneRo.Tests.StandIns;
 
 namespace SolneRo.Tests
 {
+    /// <summary>
+    /// 其中的测试改动进程默认的区域设置，不与其它测试同时运行
+    /// </summary>
+    [CollectionDefinition("区域设置", DisableParallelization = true)]
+    public class CultureCollection
+    {
+    }
+
+    [Collection("区域设置")]
     public class SoftDataTests
     {
         [Fact]
@@ -41,9 +51,18 @@ namespace SolneRo.Tests
             soft.versionUpdata += data => softVersion = data.data;
             haoYunLai.EventVersionUpdata += data => haoYunLaiVersion = data.data;
 
-            soft.version();
-            haoYunLai.VersionUpdata();
-            WaitUntil(() => softVersion != null && haoYunLaiVersion != null);
+            // 小数点为逗号的区域设置下，本地版本号照样读作 1.3 与 1.75
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                soft.version();
+                haoYunLai.VersionUpdata();
+                WaitUntil(() => softVersion != null && haoYunLaiVersion != null);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
             Assert.Equal(Shared.Version, haoYunLaiVersion.ver);
             Assert.StartsWith(Shared.BaseUrl, softVersion.url);
         }

@@ -171,7 +171,10 @@ namespace SolneRo.Api
                         EventGroupItemsLoadComPletion(data);
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    msgBox.Show(ex.ToString());
+                }
             });
             t.IsBackground = true;
             t.Start();
@@ -305,7 +308,7 @@ namespace SolneRo.Api
 		{
 			try {
 				DataClass<Object> data = _ServerApi.updateProclamation (UserName, Token, notice);
-                adminQun.statistics.qun_notice = notice;
+                if (adminQun != null) adminQun.statistics.qun_notice = notice;
 				msgBox.Show (data.msg);
                 return true;
 			} catch (Exception ex) {

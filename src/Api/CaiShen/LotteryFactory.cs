@@ -102,10 +102,9 @@ namespace SolneRo.Api.CaiShen
             else if (list1.Count != list2.Count || !list1.All(list2.Contains)) return false;
             else
             {
-                // Sorts both lists in place, which reorders the caller's Planname lists as a side
-                // effect.
-                list1.Sort();
-                list2.Sort();
+                // Sorted copies are compared, so the callers' Planname lists keep their order.
+                list1 = list1.OrderBy(i => i).ToList();
+                list2 = list2.OrderBy(i => i).ToList();
 
                 var count = list1.Count;
                 for (int i = 0; i < count; i++)

@@ -102,9 +102,8 @@ namespace SolneRo.Api.HaoYunLai
                         // The first poll, and the first after each new draw, waits 1 to 4 seconds;
                         // later polls for the same draw wait 1 to 2 seconds.
                         Thread.Sleep(randomTime ? new Random().Next(1000, 1000 * 4) : new Random().Next(1000 , 1000 * 2));
-                        NewPlay(isNewLottery);
-
                         randomTime = false;
+                        NewPlay(isNewLottery);
                     }
                 Thread.Sleep(1500);
             } while (!ThreadEnd);
@@ -253,9 +252,12 @@ namespace SolneRo.Api.HaoYunLai
             else
             {
                 // Only the first element of a partial result is matched against the cache.
-                if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
-                    OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
-                else OldPlanResult.AddRange(result.data);
+                lock (obj)
+                {
+                    if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
+                        OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
+                    else OldPlanResult.AddRange(result.data);
+                }
                 EventPlanResultLoadComPletion?.Invoke(result, planname);
             }
         }
@@ -308,9 +310,12 @@ namespace SolneRo.Api.HaoYunLai
             }
             else
             {
-                if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
-                    OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
-                else OldPlanResult.AddRange(result.data);
+                lock (obj)
+                {
+                    if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
+                        OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
+                    else OldPlanResult.AddRange(result.data);
+                }
             }
 
             return isRepeated;
@@ -379,9 +384,8 @@ namespace SolneRo.Api.HaoYunLai
             result.data.ToList().ForEach(i =>
             {
                 Match matchDate = Regex.Match(i.plan, @"(\d{4}([/-]\d{1,2}){2})\s*(\d{1,2}(:\d{1,2}){2})");
-                // Unlike RepeatedJudgment, this uses DateTime.Parse. A plan with no timestamp
-                // throws here instead of being skipped.
-                if (PlayTime > DateTime.Parse(matchDate.Value.Replace("/", "-")))
+                // As in RepeatedJudgment, a plan with no parseable timestamp counts as current.
+                if (DateTime.TryParse(matchDate.Value.Replace("/", "-"), out DateTime dt) && PlayTime > dt)
                 {
                     isTrue = false;
                 }

@@ -40,7 +40,12 @@ namespace SolneRo.Api.InterfaceExceptionRefresh
 					System.Threading.Thread.Sleep (waitiingTime);
 				}
 				System.Threading.Thread.Sleep (20000);
-				FollowUpCommand (ths);
+				try {
+					FollowUpCommand (ths);
+				} catch (UpdateException e) {
+					//本线程抛出的异常无人能接，会结束整个程序，故记入日志
+					Log.writer (e, "5");
+				}
 			}));
 			t.IsBackground = true;
 			t.Start ();
@@ -48,7 +53,7 @@ namespace SolneRo.Api.InterfaceExceptionRefresh
 
 		private void FollowUpCommand (List<System.Threading.Thread> threads)
 		{
-			if (threads.Find (i => i.ThreadState == System.Threading.ThreadState.Running) != default(System.Threading.Thread)) {
+			if (threads.Find (i => i.IsAlive) != default(System.Threading.Thread)) {
 				//抛出错误，数据访问超时
 				throw new UpdateException();
 			}
@@ -80,7 +85,10 @@ namespace SolneRo.Api.InterfaceExceptionRefresh
 
 			bool success = exHandling.UpdateJudgment(data);
 			lock (this) {
-				if (success) this.UpdataSuccess = true;
+				if (success) {
+					if (UpdataSuccess) return;
+					this.UpdataSuccess = true;
+				}
 			}
 			if (success) {
 				exHandling.UpdateSuccess ();//更新成功
