@@ -85,16 +85,12 @@ namespace SolneRo.Api.InterfaceExceptionRefresh
 
 			bool success = exHandling.UpdateJudgment(data);
 			lock (this) {
-				if (success) {
-					if (UpdataSuccess) return;
-					this.UpdataSuccess = true;
-				}
+				if (!success || UpdataSuccess) return;
+				this.UpdataSuccess = true;
 			}
-			if (success) {
-				exHandling.UpdateSuccess ();//更新成功
+			exHandling.UpdateSuccess ();//更新成功
 
-				System.Diagnostics.Debug.WriteLine ("数据更新成功！！！");
-			}
+			System.Diagnostics.Debug.WriteLine ("数据更新成功！！！");
 
 		}
 	}
