@@ -228,8 +228,8 @@ namespace SolneRo.Api.HaoYunLai
                                  );
 
             // The retry runner is given the stale-data handler with the values 30 and 1000.
-            ThreadAaccess threadAaccess = new ThreadAaccess(exceptionHanding, 30, 1000);
-            threadAaccess.Star();
+            ThreadAccess threadAccess = new ThreadAccess(exceptionHanding, 30, 1000);
+            threadAccess.Start();
         }
 
         private void SuccessPlanAction(string planer, List<string> planname, bool isAll, DataClass<PlanResult[]> result)

@@ -6,38 +6,38 @@ namespace SolneRo.Api.InterfaceExceptionRefresh
 	/// <summary>
 	/// 获取数据的线程
 	/// </summary>
-	internal class ThreadAaccess
+	internal class ThreadAccess
 	{
-		public ThreadAaccess (IDataUnupdatedExceptionHandling exHandling,int threadCount,int waitiingTime)
+		public ThreadAccess (IDataUnupdatedExceptionHandling exHandling,int threadCount,int waitingTime)
 		{
 			this.exHandling = exHandling;
 			this.threadCount = threadCount;
-			this.waitiingTime = waitiingTime;
+			this.waitingTime = waitingTime;
 		}
 
-		public void Star ()
+		public void Start ()
 		{
-			StarThread (exHandling,threadCount,waitiingTime);
+			StartThread (exHandling,threadCount,waitingTime);
 		}
 
 		private event Action<String> EventDataReturn;
 
 		IDataUnupdatedExceptionHandling exHandling;
 		int  threadCount;
-		int waitiingTime;
-		bool UpdataSuccess = false;
+		int waitingTime;
+		bool UpdateSucceeded = false;
 
-		private void StarThread (IDataUnupdatedExceptionHandling exHandling,int threadCount,int waitiingTime)
+		private void StartThread (IDataUnupdatedExceptionHandling exHandling,int threadCount,int waitingTime)
 		{
 			System.Threading.Thread t = new System.Threading.Thread ((() => {
 				List<System.Threading.Thread> ths = new List<System.Threading.Thread> ();
 				for (int i = 0; i < threadCount; i++) {
-					if (UpdataSuccess) {
+					if (UpdateSucceeded) {
 						return;
 					}
 					ths.Add (NewThread (exHandling));
-					System.Diagnostics.Debug.WriteLine("数据更新异常保护线程启动 -" + i + "- 更新成功？："+ UpdataSuccess + "！！！");
-					System.Threading.Thread.Sleep (waitiingTime);
+					System.Diagnostics.Debug.WriteLine("数据更新异常保护线程启动 -" + i + "- 更新成功？："+ UpdateSucceeded + "！！！");
+					System.Threading.Thread.Sleep (waitingTime);
 				}
 				System.Threading.Thread.Sleep (20000);
 				try {
@@ -68,25 +68,25 @@ namespace SolneRo.Api.InterfaceExceptionRefresh
 				} catch (Exception e) {
 					Log.writer (e, "5");
 				}
-				UpdataSuccessProcessing (exHandling ,returnData);
+				UpdateSuccessProcessing (exHandling ,returnData);
 			}));
 			t.IsBackground = true;
 			t.Start ();
 			return t;
 		}
 
-		private void UpdataSuccessProcessing (IDataUnupdatedExceptionHandling exHandling,Object data)
+		private void UpdateSuccessProcessing (IDataUnupdatedExceptionHandling exHandling,Object data)
 		{
 			lock (this) {
-				if (UpdataSuccess) {
+				if (UpdateSucceeded) {
 					return;
 				}
 			}
 
 			bool success = exHandling.UpdateJudgment(data);
 			lock (this) {
-				if (!success || UpdataSuccess) return;
-				this.UpdataSuccess = true;
+				if (!success || UpdateSucceeded) return;
+				this.UpdateSucceeded = true;
 			}
 			exHandling.UpdateSuccess ();//更新成功
 
