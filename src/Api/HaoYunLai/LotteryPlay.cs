@@ -66,7 +66,7 @@ namespace SolneRo.Api.HaoYunLai
             this.lotteryId = lotteryId;
             Thread th = new Thread(() =>
             {
-                StarNewPlay();
+                StartNewPlay();
             })
             {
                 IsBackground = true,
@@ -75,7 +75,7 @@ namespace SolneRo.Api.HaoYunLai
             th.Start();
 
             timer = new System.Timers.Timer();
-            timer.Elapsed += (sender, e) => Timer_Elapsed(sender, e);
+            timer.Elapsed += Timer_Elapsed;
             timer.Interval = 1000;
             timer.Start();
         }
@@ -83,7 +83,7 @@ namespace SolneRo.Api.HaoYunLai
         private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Remaining time to the next draw, measured on server time by shifting the local clock
-            // by the stored server-local offset. StarNewPlay polls only once this reaches zero or
+            // by the stored server-local offset. StartNewPlay polls only once this reaches zero or
             // below.
             _nextPlanLeftTime = _nextPlan - (DateTime.Now - HaoYunLai._ServerTimeAndLocalTimeDifference);
         }
@@ -92,7 +92,7 @@ namespace SolneRo.Api.HaoYunLai
         /// Runs until Dispose sets ThreadEnd, checking every 1.5 seconds. Polling pauses while
         /// StopPlay is set or the user has expired.
         /// </summary>
-        private void StarNewPlay(bool isNewLottery = false)
+        private void StartNewPlay(bool isNewLottery = false)
         {
             do
             {
@@ -156,10 +156,10 @@ namespace SolneRo.Api.HaoYunLai
             GetPlanResult(phasecount, planer, planname, isAll, false);
         }
 
-        private void GetPlanResult(string phasecount, string planer, List<string> planname, bool isAll = false, bool isStarLottey = false)
+        private void GetPlanResult(string phasecount, string planer, List<string> planname, bool isAll = false, bool isStartLottery = false)
         {
 
-            new Thread(new ThreadStart(() =>
+            new Thread(() =>
             {
                 try
                 {
@@ -170,7 +170,7 @@ namespace SolneRo.Api.HaoYunLai
                     }
                     // Only a full fetch that starts with a new draw waits for the server's plan
                     // timestamp to change first.
-                    if (isAll & isStarLottey) newPlanProving();
+                    if (isAll & isStartLottery) newPlanProving();
 
                     getPlanResult(phasecount, planer, planname, isAll);
 
@@ -188,7 +188,7 @@ namespace SolneRo.Api.HaoYunLai
                     HaoYunLai.msgBox.Show(e, "getPlanResult");
                 }
 
-            })).Start();
+            }).Start();
 
         }
 
@@ -216,9 +216,9 @@ namespace SolneRo.Api.HaoYunLai
             } while (isContinue);
         }
 
-        private void PlanResulExceptionHanding(string phasecount, string planer, List<string> planname, bool isAll, string plannameStr)
+        private void PlanResultExceptionHandling(string phasecount, string planer, List<string> planname, bool isAll, string plannameStr)
         {
-            PlanResultUpdataExceptionHanding<DataClass<PlanResult[]>> exceptionHanding = new PlanResultUpdataExceptionHanding<DataClass<PlanResult[]>>(
+            PlanResultUpdateExceptionHandling<DataClass<PlanResult[]>> exceptionHandling = new PlanResultUpdateExceptionHandling<DataClass<PlanResult[]>>(
                                  HaoYunLai._ServerApi, HaoYunLai.UserName, HaoYunLai.Token
                                  , phasecount.Trim(), planer, plannameStr, lotteryId, isAll, OldPlanResult,
                                  _newPlay.data.date_time, (result) =>
@@ -228,7 +228,7 @@ namespace SolneRo.Api.HaoYunLai
                                  );
 
             // The retry runner is given the stale-data handler with the values 30 and 1000.
-            ThreadAccess threadAccess = new ThreadAccess(exceptionHanding, 30, 1000);
+            ThreadAccess threadAccess = new ThreadAccess(exceptionHandling, 30, 1000);
             threadAccess.Start();
         }
 
@@ -305,7 +305,7 @@ namespace SolneRo.Api.HaoYunLai
                             }
                         }
                     });
-                    if (isRepeated) PlanResulExceptionHanding(phasecount, planer, planname, isAll, plannameStr);
+                    if (isRepeated) PlanResultExceptionHandling(phasecount, planer, planname, isAll, plannameStr);
                 }
             }
             else
@@ -334,7 +334,7 @@ namespace SolneRo.Api.HaoYunLai
     }
 
 
-    internal class PlanResultUpdataExceptionHanding<T>
+    internal class PlanResultUpdateExceptionHandling<T>
         : IDataUnupdatedExceptionHandling where T : DataClass<PlanResult[]>
     {
         private ServerApi ServerApi;
@@ -347,10 +347,10 @@ namespace SolneRo.Api.HaoYunLai
         private T Result;
         private DateTime PlayTime;
 
-        public PlanResultUpdataExceptionHanding(ServerApi _ServerApi, string userName, string token, string phasecount,
+        public PlanResultUpdateExceptionHandling(ServerApi serverApi, string userName, string token, string phasecount,
             string planer, string plannameStr, string lotteryId, bool isAll, List<PlanResult> oldPlanResult, DateTime playTime, Action<T> successAction)
         {
-            ServerApi = _ServerApi;
+            ServerApi = serverApi;
             UserName = userName;
             Token = token;
             Phasecount = phasecount;
