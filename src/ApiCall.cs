@@ -29,7 +29,7 @@ namespace SolneRo
 		public event Func<bool> CheckTokenForOldToken;
 		string ServerUrl;
 		IMsgBox _msgBox;
-		int time = 20000;
+		int timeout = 20000;
 		public ApiCall (string serverUrl,IMsgBox msgBox)
 		{
 			_msgBox = msgBox;
@@ -114,7 +114,7 @@ namespace SolneRo
 			request.Method = "Post";
 			request.ContentType = "application/x-www-form-urlencoded";
 			request.ContentLength = Encoding.UTF8.GetBytes (postData).Length;
-			request.Timeout = time;
+			request.Timeout = timeout;
 			Stream sendStream;
 			try {
 				sendStream = request.GetRequestStream ();
@@ -134,7 +134,7 @@ namespace SolneRo
 			}
 
 			StreamReader sr = new StreamReader (streamReceive, Encoding.UTF8);
-			String returnString = sr.ReadToEnd ().ToString ();
+			String returnString = sr.ReadToEnd ();
 			sw.Dispose ();
 			sw.Close ();
 			sr.Dispose ();
@@ -152,7 +152,7 @@ namespace SolneRo
 				WebClient Client = new WebClient ();
 				Stream streamReceive = Client.OpenRead (ServerUrl + path);
 				StreamReader sr = new StreamReader (streamReceive, Encoding.UTF8);
-				returnString = sr.ReadToEnd ().ToString ();
+				returnString = sr.ReadToEnd ();
 				sr.Close ();
 				streamReceive.Close ();
 				return returnString;

@@ -203,9 +203,6 @@ namespace SolneRo
 		/// </summary>
 		public DataClass<StartAdvertising> Advertisement()
 		{
-			ApiParam param = new ApiParam ();
-			param.AddParse ("plone", "2");
-			param.AddParse("soft_id", softId);
 			return Get<DataClass<StartAdvertising>>("ad/2/" + softId);
 		}
 
@@ -406,7 +403,7 @@ namespace SolneRo
 		/// <returns>qq</returns>
 		public DataClass<CustomerServiceQQ> GetCustomerServiceQQ()
 		{
-			return Get<DataClass<SolneRo.CustomerServiceQQ> >("customerServiceQQ");
+			return Get<DataClass<CustomerServiceQQ> >("customerServiceQQ");
 		}
 
 		public DataClass<List<LotteryId>> GetLotteryId()

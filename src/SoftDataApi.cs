@@ -29,12 +29,11 @@ namespace SolneRo
 
         #endregion
 
-        private UserApi _UserApi;
         /// <summary>
         /// The message box is also passed to the base, but the base keeps it in a private field, so
         /// this class holds its own copy.
         /// </summary>
-        public SoftDataApi(string uri, string sotf_id, IMsgBox msgBox) : base(uri, sotf_id, msgBox)
+        public SoftDataApi(string uri, string soft_id, IMsgBox msgBox) : base(uri, soft_id, msgBox)
         {
             _MsgBox = msgBox;
         }

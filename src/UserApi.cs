@@ -67,7 +67,7 @@ namespace SolneRo
         /// <summary>
         /// The refresh period is 10 minutes after a success and drops to 1 minute after a failure.
         /// </summary>
-        private int tokenRefTiem = 10 * 60 * 1000;
+        private int tokenRefTime = 10 * 60 * 1000;
         internal string Token
         {
             get
@@ -297,7 +297,7 @@ namespace SolneRo
             try
             {
                 // Success is taken to mean no exception. The reply code is not checked.
-                DataClass<string> data = _ServerApi.pwd(_UserName, Token, oldpassword, newpassword, repassword);
+                _ServerApi.pwd(_UserName, Token, oldpassword, newpassword, repassword);
                 return true;
             }
             catch (Exception ex)
@@ -318,7 +318,7 @@ namespace SolneRo
         {
             try
             {
-                DataClass<object> data = _ServerApi.retrieveThePassword(userName, QQ, passWord, rePassWord);
+                _ServerApi.retrieveThePassword(userName, QQ, passWord, rePassWord);
                 return true;
             }
             catch (Exception ex)
@@ -342,15 +342,15 @@ namespace SolneRo
                 }
                 // It sleeps before the first refresh, so the login token is used for the first
                 // period.
-                Thread.Sleep(tokenRefTiem);
+                Thread.Sleep(tokenRefTime);
                 if (ChangeToken(Token))
                 {
                     // It does not exit until it wakes up, so an exit can lag by up to 10 minutes.
-                    tokenRefTiem = 10 * 60 * 1000;
+                    tokenRefTime = 10 * 60 * 1000;
                 }
                 else
                 {
-                    tokenRefTiem = 60 * 1000;
+                    tokenRefTime = 60 * 1000;
                 }
             }
         }
@@ -543,9 +543,8 @@ namespace SolneRo
         {
             try
             {
-                var rt =  _ServerApi.returnIntegral(Token, _UserName);
                 // On any failure result is set to null and false is returned.
-                result = rt;
+                result = _ServerApi.returnIntegral(Token, _UserName);
                 return true;
             }
             catch (Exception ex)

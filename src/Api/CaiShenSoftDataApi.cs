@@ -141,8 +141,7 @@ namespace SolneRo.Api
         {
             try
             {
-                var data= _ServerApi.PostAdminQun(UserName, Token);
-                adminQun=data;
+                adminQun = _ServerApi.PostAdminQun(UserName, Token);
                 if (null != EventAdminQunUpdate)
                 {
                     EventAdminQunUpdate();
@@ -244,11 +243,11 @@ namespace SolneRo.Api
                 {
                     if (!string.IsNullOrEmpty (userId1)) 
                     {
-                        DataClass<Object> data = _ServerApi.managementOnline(UserName, Token, userId1, flag1);
+                        _ServerApi.managementOnline(UserName, Token, userId1, flag1);
                     }
                     if(!string.IsNullOrEmpty(userId2))
                     {
-                        DataClass<Object> data2 = _ServerApi.managementOnline(UserName, Token, userId2, flag2);
+                        _ServerApi.managementOnline(UserName, Token, userId2, flag2);
                     }
                     GetPostAdminQun();
                     msgBox.Show("修改成功！");
@@ -360,8 +359,7 @@ namespace SolneRo.Api
 		public List<selectScoreEx> SelectScoreEx ()
 		{
 			try {
-				var data= _ServerApi.SelectScoreEx ();
-				return data;
+				return _ServerApi.SelectScoreEx ();
 			} catch (Exception ex) {
 				msgBox.Show (ex.ToString ());
 			}
