@@ -115,17 +115,6 @@ namespace SolneRo
 
         public string Soft_id { get; private set; }
 
-        /// <summary>
-        /// randomTime is not used in the shown code.
-        /// </summary>
-        private bool randomTime = true;
-
-        private List<PlanResult> PlanResult = new List<PlanResult>();
-
-        /// <summary>
-        /// obj hides the base's private lock. The methods here lock on this instead.
-        /// </summary>
-        private object obj = new object();
         #endregion
 
         public HaoYunLaiSoftDataApi(string uri, string soft_id, IMsgBox msgBox) : base(uri, soft_id, msgBox)

@@ -9,7 +9,7 @@ namespace SolneRo.Api.CaiShen
     {
         public List<LotteryPlay> lotteryPlays;
 
-        private static LotteryFactory stq;
+        private static LotteryFactory instance;
 
         public event Action<nextPlan, List<PlanResult>, LotteryInformation> EventPushDataToQQ;
 
@@ -19,11 +19,11 @@ namespace SolneRo.Api.CaiShen
         /// </summary>
         public static LotteryFactory GetInstance()
         {
-            if (stq == null)
+            if (instance == null)
             {
-                stq = new LotteryFactory();
+                instance = new LotteryFactory();
             }
-            return stq;
+            return instance;
         }
 
         private LotteryFactory()
@@ -46,9 +46,9 @@ namespace SolneRo.Api.CaiShen
             });
         }
 
-        private void Lp_EventPushDataToQQ(nextPlan arg1, List<PlanResult> arg2, LotteryInformation arg3)
+        private void Lp_EventPushDataToQQ(nextPlan plan, List<PlanResult> planResults, LotteryInformation lotteryInformation)
         {
-            EventPushDataToQQ?.Invoke(arg1,arg2,arg3);
+            EventPushDataToQQ?.Invoke(plan,planResults,lotteryInformation);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace SolneRo.Api.CaiShen
         }
 
 
-        private static bool NewMethod(LotteryInformation lotIn, LotteryPlay i)
+        private static bool IsSameLottery(LotteryInformation lotIn, LotteryPlay i)
         {
             if (lotIn.Equals(i))
             {
