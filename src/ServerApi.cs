@@ -413,7 +413,7 @@ namespace SolneRo
 
 
         /// <summary>
-        /// 管理人的的密友，查询群内成员的情况！
+        /// 管理人的密友，查询群内成员的情况！
         /// </summary>
         /// <param name="userName">用户名</param>
         /// <param name="token">校验token</param>
@@ -570,9 +570,9 @@ namespace SolneRo
 			return default(T);
 		}
 
-		private static void AddPostData(Dictionary<string, string> userid, ApiParam param)
+		private static void AddPostData(Dictionary<string, string> postData, ApiParam param)
 		{
-			foreach (var item in userid ?? new Dictionary<string, string>())
+			foreach (var item in postData ?? new Dictionary<string, string>())
 			{
 				param.AddParse(item.Key, item.Value);
 			}

@@ -135,7 +135,7 @@ namespace SolneRo.Api
             
         }
         /// <summary>
-        /// 管理人的的密友，查询群内成员的情况！
+        /// 管理人的密友，查询群内成员的情况！
         /// </summary>
         private void GetPostAdminQun()
         {
