@@ -251,13 +251,7 @@ namespace SolneRo.Api.HaoYunLai
             }
             else
             {
-                // Only the first element of a partial result is matched against the cache.
-                lock (obj)
-                {
-                    if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
-                        OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
-                    else OldPlanResult.AddRange(result.data);
-                }
+                UpdateOldPlanResult(result);
                 EventPlanResultLoadComPletion?.Invoke(result, planname);
             }
         }
@@ -310,15 +304,24 @@ namespace SolneRo.Api.HaoYunLai
             }
             else
             {
-                lock (obj)
-                {
-                    if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
-                        OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
-                    else OldPlanResult.AddRange(result.data);
-                }
+                UpdateOldPlanResult(result);
             }
 
             return isRepeated;
+        }
+
+        /// <summary>
+        /// A single-plan result updates the cached entry that has the same name, or is appended if
+        /// there is none. Only the first element of a partial result is matched against the cache.
+        /// </summary>
+        private void UpdateOldPlanResult(DataClass<PlanResult[]> result)
+        {
+            lock (obj)
+            {
+                if (OldPlanResult.Exists(c => c.planname == result.data.First().planname))
+                    OldPlanResult.First(c => c.planname == result.data.First().planname).plan = result.data.First().plan;
+                else OldPlanResult.AddRange(result.data);
+            }
         }
 
         /// <summary>
